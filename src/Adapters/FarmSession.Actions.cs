@@ -91,6 +91,14 @@ internal sealed partial class FarmSession
         else Open();
     }
 
+    /// <summary>Opens the window on a fresh read, sending the full view.</summary>
+    private void Open()
+    {
+        _isOpen = true;
+        InputGate.Opened(WindowName);
+        Show(_game.Read(), isOpening: true);
+    }
+
     /// <summary>Only if the window is open.</summary>
     private void Close()
     {

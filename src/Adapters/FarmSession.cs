@@ -135,7 +135,7 @@ internal sealed partial class FarmSession
         _game = game;
         _readDone = new ReadDone(game);
         _page = page;
-        _presets = new PresetStore(file, () => SaveSlot.CurrentKey() ?? "", log);
+        _presets = new PresetStore(file, () => Texts.FirstPresetName.Pick(IsChinese), log);
         _saveRotWarn = saveRotWarn;
         _saveRobots = saveRobots;
         _saveFromPresets = saveFromPresets;
@@ -349,6 +349,44 @@ internal sealed partial class FarmSession
                 throw new InvalidOperationException("unhandled page command " + command);
         }
     }
+
+    /// <summary>Handle, with a throw logged and Texts.Failed said.</summary>
+    private void HandleSafely(PageCommand command)
+    {
+        try { Handle(command); }
+        catch (Exception ex)
+        {
+            _log($"page command {command} failed: {ex}");
+            Say(Texts.Failed.Pick(IsChinese));
+        }
+    }
+
+    /// <summary>Run one press, log its outcome and say it.</summary>
+    private void Press(string name, Func<FarmOutcome> press)
+    {
+        FarmOutcome outcome;
+        try { outcome = press(); }
+        catch (Exception ex)
+        {
+            _log($"{name} failed: {ex}");
+            Say(Texts.Failed.Pick(IsChinese));
+            return;
+        }
+
+        _log($"{name}: {outcome}");
+        Say(FarmMessages.Describe(outcome, IsChinese));
+    }
+
+    /// <summary>Keep an edited book in the file, and say the edit or why it was not kept.</summary>
+    private void Keep(BookEdit edit) => Say(_presets.Keep(edit.Book) switch
+    {
+        KeepResult.Saved => edit.Message,
+        KeepResult.NotRead => Texts.NotRead.Pick(IsChinese),
+        _ => Texts.NotSaved.Pick(IsChinese),
+    });
+
+    /// <summary>Shows the message to the player, labelled as this mod's.</summary>
+    private static void Status(string message) => GameNotice.Show(Texts.Source.Pick(IsChinese), message);
 
     private PresetBook Book() => _presets.Book();
 

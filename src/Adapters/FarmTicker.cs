@@ -1,4 +1,3 @@
-using BepInEx.Unity.IL2CPP.Utils;
 using ExiledToolkit.Game;
 using ExiledToolkit.Kit;
 using ExiledToolkit.Web;
@@ -7,8 +6,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using Il2CppInterop.Runtime.Injection;
-using Il2CppInterop.Runtime.Runtime;
 
 namespace FarmHub.Adapters;
 

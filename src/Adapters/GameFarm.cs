@@ -312,17 +312,17 @@ internal sealed partial class GameFarm : IFarmGame
                 Id: id,
                 KindId: kind.Id,
                 Floor: Floors.Level(furniture._MapConfigId),
-                AreaId: area,
+                Area: area,
                 State: state,
-                CropId: state == PotState.Empty ? 0 : plant._PlantConfigId,
-                Anomalies: (Problems)plant._AnomalyFlags & KnownProblems,
+                PlantId: state == PotState.Empty ? 0 : plant._PlantConfigId,
+                Problems: (Problems)plant._AnomalyFlags & KnownProblems,
                 Progress: progress,
-                TimeToRipe: growing ? toRipe / SecondsPerHour : null,
+                HoursToRipe: growing ? toRipe / SecondsPerHour : null,
                 HoursToRot: state == PotState.Ripe ? HoursToRot(cropRows, plant, age) : null,
-                FertilizerId: state == PotState.Empty ? 0 : plant._FertItemConfigId,
-                HasPendingWork: planting,
-                ClaimedByRobotId: claim,
-                HasPower: !kind.NeedsPower || IsPowered(plant),
+                FertId: state == PotState.Empty ? 0 : plant._FertItemConfigId,
+                IsPending: planting,
+                RobotId: claim,
+                IsPowered: !kind.NeedsPower || IsPowered(plant),
                 Unsuitable: unsuitable);
         }
         catch (Exception ex) { ReportOnce("pot read", ex); return null; }
@@ -432,12 +432,12 @@ internal sealed partial class GameFarm : IFarmGame
                 ?? Texts.RobotNumber.Say(isChinese, number);
             return new Robot(
                 Id: id,
-                Label: label,
+                Name: label,
                 Floor: Floors.Level(agents.GetAgentFloor(id)),
                 Tiers: tiers,
                 Battery: (float)component.Battery,
                 BatteryMax: (float)component.BatteryMax,
-                MasterOn: component.MasterOn);
+                IsOn: component.MasterOn);
         }
         catch (Exception ex) { ReportOnce("robot read", ex); return null; }
     }

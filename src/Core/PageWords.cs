@@ -21,6 +21,6 @@ public static class PageWords
         "window.__slfarmhubWords={"
         + string.Join(",", from word in Texts.Page
                            select JsText.Literal(word.Id) + ":"
-                                + JsText.Literal(word.Phrase.Pick(isChinese)))
+                                + JsText.Literal(word.Text.Pick(isChinese)))
         + "};";
 }

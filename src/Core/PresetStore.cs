@@ -31,11 +31,12 @@ public sealed class PresetStore
 
     public KeepResult Keep(PresetBook book)
     {
-        // nothing is written before the file is read; this reads it and reports NotRead.
+        // nothing is written over a file that was not read; this reads it and reports NotRead.
+        // With no file there is nothing to lose, and the edit is kept.
         if (_book == null)
         {
             Book();
-            return KeepResult.NotRead;
+            if (_book != null) return KeepResult.NotRead;
         }
         _book = book;
         return _file.Replace(PresetJson.WriteBook(book)) ? KeepResult.Saved : KeepResult.NotSaved;

@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using FarmHub.CstGlue;
-using FarmHub.IL2CPP;
-using UnityEngine;
 
 namespace FarmHub.Core;
 

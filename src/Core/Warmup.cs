@@ -18,10 +18,10 @@ public static class Warmup
     static FarmWorld World()
     {
         FarmCatalog catalog = new(
-            pots: new Dictionary<int, PotKind> { [Small] = new(Small, "Planter", null, 2, 0, 0, false) },
-            crops: new Dictionary<int, Crop> { [Wheat] = new(Wheat, "Wheat", null, Small, 48, 1, false) },
-            seeds: new Dictionary<int, SeedItem> { [WheatSeed] = new(WheatSeed, "Wheat Seed", null, Wheat) },
-            fertilizers: new Dictionary<int, Fertilizer> { [Compost] = new(Compost, "Compost", null, 0.2f) });
+            Kinds: new Dictionary<int, PotKind> { [Small] = new(Small, "Planter", null, 2, 0, 0, false, 0) },
+            Crops: new Dictionary<int, Crop> { [Wheat] = new(Wheat, "Wheat", null, Small, 48, 1, false) },
+            Seeds: new Dictionary<int, SeedItem> { [WheatSeed] = new(WheatSeed, "Wheat Seed", null, Wheat) },
+            Fertilizers: new Dictionary<int, Fertilizer> { [Compost] = new(Compost, "Compost", null, 0.2f) });
 
         HashSet<int> catalogue = [];  // The game's item ids are all gone outside the game.
 
@@ -30,8 +30,8 @@ public static class Warmup
         List<Pot> pots =
         [
             new Pot(1, Small, 1, Room, PotState.Empty, 0, Problems.None, 0, null, null, 0, false, 0, true, catalogue),
-            new Pot(2, Small, 1, Room, PotState.Growing, Wheat, Problems.Dry, 0.5f, GrowTime: 10, null, 0, false, 0, true, catalogue),
-            new Pot(3, Small, 2, Room, PotState.Ripe, Wheat, Problems.None, 1, null, TimeLeft: 3, Compost, false, 0, true, catalogue),
+            new Pot(2, Small, 1, Room, PotState.Growing, Wheat, Problems.Dry, 0.5f, HoursToRipe: 10, null, 0, false, 0, true, catalogue),
+            new Pot(3, Small, 2, Room, PotState.Ripe, Wheat, Problems.None, 1, null, HoursToRot: 3, Compost, false, 0, true, catalogue),
         ];
 
         // A single robot with one tier on the wheat seed, so the robot section is not built empty.
@@ -39,12 +39,24 @@ public static class Warmup
 
         FarmWorld world = new(
             catalog, pots, fleet,
-            stock: new Dictionary<int, int> { [WheatSeed] = 5, [Compost] = 5 },
-            rooms: new Dictionary<int, string> { [Room] = "Greenhouse" },
-            level: 1,
-            player: "warm-up") { Stamina = 50, ChoreCost = 2, ShowIds = new Dictionary<long, long> { [2] = 20, [3] = 30 } };
+            Owned: new Dictionary<int, int> { [WheatSeed] = 5, [Compost] = 5 },
+            AreaNames: new Dictionary<int, string> { [Room] = "Greenhouse" },
+            PlayerFloor: 1,
+            SaveKey: "warm-up") { Stamina = 50, ChoreCost = 2, ShowIds = new Dictionary<long, long> { [2] = 20, [3] = 30 } };
 
         return world;
+    }
+
+    /// <summary>Builds every text the window and the HUD show once, and runs one press against Home.</summary>
+    public static void Run()
+    {
+        var world = World();
+        var book = PresetBook.First(Texts.FirstPresetName.Pick(false));
+        var views = new ViewCache();
+        views.Window(world, book, new ViewSettings("", 12, false));
+        views.Hud(world, book, 12, true);
+        CatalogView.Write(world.Catalog);
+        FarmMessages.Describe(FarmRun.Plant(new Home(world), book, null), false);
     }
 
 
