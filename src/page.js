@@ -62,6 +62,7 @@
   const btn = (label, onclick, cls) => h("button", { type: "button", class: cls || "", onclick }, label);
   const mini = (label, onclick, disabled) => h("button", { type: "button", class: "mini", disabled: !!disabled, onclick }, label);
   const note = (text) => h("p", { class: "note" }, text);
+  const pair = (label, value) => h("div", { class: "pair" }, label, h("b", null, value));
 
   function check(label, checked, onchange) {
     const box = h("input", { type: "checkbox", checked: !!checked, onchange: () => onchange(box.checked) });
@@ -152,6 +153,7 @@
 #slfh .tag{display:inline-block;margin-right:3px;padding:0 5px;border-radius:3px;background:#394350;font-size:11px}
 #slfh .tag.ripe{background:#4b6b3a}
 #slfh .bad{background:#7c2b2b!important}
+#slfh .pair{display:flex;justify-content:space-between;gap:8px}
 #slfh .warn{color:#f2a44e}
 #slfh .dim{opacity:.55}
 #slfh .note,#slfh small{color:#9ba7b4;font-size:12px}
@@ -219,12 +221,12 @@
     const knowsStamina = total > 0 && hud.stamina >= 0;
     fill(hudEl,
       h("b", null, w("hNextTend"), " ", w("hChores", total)),
-      total > 0 ? rows.map(([id, n]) => h("div", null, w(id) + ": " + n)) : h("div", { class: "dim" }, w("hIdle")),
+      total > 0 ? rows.map(([id, n]) => pair(w(id), n)) : h("div", { class: "dim" }, w("hIdle")),
       knowsStamina && h("div", null, w("hStamina", stamina, hud.stamina)),
       knowsStamina && stamina > hud.stamina && h("div", { class: "warn" }, w("hShort")),
       h("div", { class: hud.fromPresets ? "" : "dim" },
         h("h4", null, w("hThenHead")),
-        h("div", null, w("hReplant") + ": " + hud.replant),
+        pair(w("hReplant"), hud.replant),
         h("div", null, w("hThen", hud.plant, hud.fert))),
       hud.noSeed > 0 && h("div", { class: "warn" }, hud.noSeed === 1
         ? w("hNoSeedFor", hud.noSeedName) : w("hNoSeedMore", hud.noSeedName, hud.noSeed - 1)),
@@ -267,7 +269,8 @@
 
     const extra = [["stRipe", counts.ripe], ["rotSoon", counts.rot], ["pPests", counts.pests], ["pDry", counts.dry]]
       .filter(([, n]) => n > 0).map(([id, n]) => w(id) + " " + n);
-    const chores = pots.filter((pot) => pot.chore).length;
+    // Tend Garden walks to the pots no robot tends and nothing is queued for, as the HUD counts.
+    const chores = pots.filter((pot) => pot.chore && !pot.pending && !pot.robot).length;
     const out = [
       h("p", null, [w("sumPots", counts.total), w("cEmpty", counts.empty), ...extra].join(" · ")),
       h("div", { class: "row" },

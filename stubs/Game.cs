@@ -192,6 +192,7 @@ namespace GameCore.HotUpdate
             GameSingleton.Set(world);
             GameSingleton.Set(new BattleShowWorld { _AgentModelManager = models });
             GameSingleton.Set(new ShortcutManager());
+            FrameLoop.Remove<GameLoop>();
             FrameLoop.Add(new GameLoop(new Il2CppSystem.Object().Pointer));
             Console.WriteLine($"game> loaded {path}: {save.Pots.Count} pots, {save.Robots.Count} robots");
             return world;
