@@ -573,13 +573,19 @@ namespace GameCore.HotUpdate.Battle.Logic
         {
             var plant = PlantAt(potId);
             if (plant is null) return;
+            var items = world._ItemManager!;
+            var crop = GameSingleton.Existing<ConfigManager>()?._Config_Plant_Dict?.GetValueOrDefault(plantId);
+            if (crop is null || !items.Take(seedItemId, seedCount))
+            {
+                Console.WriteLine($"game> planting pot {potId} failed");
+                return;
+            }
+            var fertilizer = fertId > 0 && items.Take(fertId, 1) ? fertId : 0;
             plant._IsPendingPlant = true;
             world._ActionManager!.Enqueue(_InstanceId, PlantChoreBatchManager.PlantAction, potId, () =>
             {
                 plant._IsPendingPlant = false;
-                var items = world._ItemManager!;
-                var crop = GameSingleton.Existing<ConfigManager>()?._Config_Plant_Dict?.GetValueOrDefault(plantId);
-                if (plant._State != PlantState.None || crop is null || !items.Take(seedItemId, seedCount))
+                if (plant._State != PlantState.None)
                 {
                     Console.WriteLine($"game> planting pot {potId} failed");
                     return;
@@ -587,7 +593,7 @@ namespace GameCore.HotUpdate.Battle.Logic
                 plant._State = PlantState.Growing;
                 plant._PlantConfigId = plantId;
                 plant._Crop = crop;
-                if (fertId > 0 && items.Take(fertId, 1)) plant._FertItemConfigId = fertId;
+                plant._FertItemConfigId = fertilizer;
                 Console.WriteLine($"game> pot {potId} planted with {seedCount} of seed {seedItemId}, fertilizer {plant._FertItemConfigId}");
             });
         }
@@ -596,9 +602,14 @@ namespace GameCore.HotUpdate.Battle.Logic
         {
             var plant = PlantAt(potId);
             if (plant is null) return;
+            if (!world._ItemManager!.Take(fertId, 1))
+            {
+                Console.WriteLine($"game> fertilizing pot {potId} with {fertId} failed");
+                return;
+            }
             world._ActionManager!.Enqueue(_InstanceId, PlantChoreBatchManager.FertilizeAction, potId, () =>
             {
-                var done = plant._State == PlantState.Growing && plant._FertItemConfigId == 0 && world._ItemManager!.Take(fertId, 1);
+                var done = plant._State == PlantState.Growing && plant._FertItemConfigId == 0;
                 if (done) plant._FertItemConfigId = fertId;
                 Console.WriteLine($"game> fertilizing pot {potId} with {fertId} {(done ? "done" : "failed")}");
             });

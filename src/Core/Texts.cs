@@ -541,7 +541,7 @@ public static class Texts
             "Not enough stamina for every chore, so some will wait.",
             "体力不够做完所有事，剩下的之后再做。")),
         ("hNoSeedFor", new Phrase("No seed left for {0}", "{0}没有可用的种子")),
-        ("hNoSeedMore", new Phrase("No seed left for {0} and {1} more", "{0}等 {1} 个种植盆没有可用的种子")),
+        ("hNoSeedMore", new Phrase("No seed left for {0} and {1} more", "{0}及另外 {1} 个种植盆没有可用的种子")),
         ("hIdle", new Phrase("Nothing to tend right now.", "现在没有需要照料的。")),
     };
 }
