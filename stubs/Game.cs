@@ -517,14 +517,14 @@ namespace GameCore.HotUpdate.Battle.Logic
 
         public static bool IsExcludedFromCostPool(long owner) => _excluded.Contains(owner);
 
-        private int Count(int itemId) =>
-            _Items.Where(item => item._ItemConfigId == itemId && !IsExcludedFromCostPool(item._OwnerId)).Sum(item => item._ItemCount);
+        private IEnumerable<ItemData> Pooled(int itemId) =>
+            _Items.Where(item => item._ItemConfigId == itemId && !IsExcludedFromCostPool(item._OwnerId));
 
         /// <summary>Takes this many from the pooled stacks; false, taking nothing, when there are fewer.</summary>
         internal bool Take(int itemId, int count)
         {
-            if (Count(itemId) < count) return false;
-            foreach (var item in _Items.Where(item => item._ItemConfigId == itemId && !IsExcludedFromCostPool(item._OwnerId)))
+            if (Pooled(itemId).Sum(item => item._ItemCount) < count) return false;
+            foreach (var item in Pooled(itemId))
             {
                 var taken = Math.Min(count, item._ItemCount);
                 item._ItemCount -= taken;
