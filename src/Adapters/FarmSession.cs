@@ -259,17 +259,20 @@ internal sealed partial class FarmSession
                 Close();
                 return;
 
-            // The page was reloaded, so everything sent to it is forgotten and resent. A zero
+            // The page was reloaded, so everything sent to it is forgotten and resent, an open
+            // window opened again, and no text field on it holds the keyboard any more. A zero
             // refresh time starts a read on the next Idle step.
             case PageCommand.Ready:
                 _log("page script ready");
                 _page.ForgetWords();
+                _keyboard.Release();
                 _sentLive = default;
                 _sentBadge = default;
                 _sentCatalog = null;
                 _sentHud = "";
                 _shownView = "";
                 _nextRefreshAt = 0;
+                if (_isOpen) Show(_game.Read(), isOpening: true);
                 return;
 
             case PageCommand.NoScript:

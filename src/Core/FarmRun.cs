@@ -159,7 +159,7 @@ public static class FarmRun
         return WithWorld(game, world =>
         {
             var tended = game.TendAll();
-            var planted = PlantWhere(game, book, world, _ => true);
+            var planted = Plant(game, book, null);
             var fertilized = Fertilize(game, book, null);
             return new FarmOutcome.TendedAll(
                 tended,

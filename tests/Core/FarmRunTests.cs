@@ -20,7 +20,9 @@ public class FarmRunTests
             Did($"plant {potId} {plantId}x{seedCount} seed {seedItemId} fert {fertId}");
         public bool Fertilize(long potId, int fertId) => Did($"fert {potId} {fertId}");
         public bool Tend(long potId, TendAction action) => Did($"tend {potId} {action}");
-        public bool TendAll() { Calls.Add("tendall"); return TendsAll; }
+        /// <summary>What Read answers once the game has taken TendAll, if tending changes the farm.</summary>
+        public FarmRead? Tended;
+        public bool TendAll() { Calls.Add("tendall"); if (TendsAll) Answer = Tended ?? Answer; return TendsAll; }
         public bool SetRobotTier(long robotId, int tier, int seedId, int fertId) => Did($"tier {robotId}/{tier} {seedId} {fertId}");
         bool Did(string call) { Calls.Add(call); return Takes(call); }
     }
@@ -123,10 +125,17 @@ public class FarmRunTests
     [InlineData(false)]
     public void TendAll_TendsThenPlantsAndFertilizes(bool tendsAll)
     {
-        var game = new Game(World([Pot(1), Pot(2, PotState.Growing)], Plenty)) { TendsAll = tendsAll };
+        // Tending empties the ripe pot 3, which the backfill then plants too.
+        var game = new Game(World([Pot(1), Pot(2, PotState.Growing), Pot(3, PotState.Ripe)], Plenty))
+        {
+            TendsAll = tendsAll,
+            Tended = new FarmRead.Ready(World([Pot(1), Pot(2, PotState.Growing), Pot(3)], Plenty)),
+        };
 
-        Assert.Equal(new FarmOutcome.TendedAll(tendsAll, 1, 1), FarmRun.TendAll(game, Main));
-        Assert.Equal(["tendall", "plant 1 100x4 seed 11 fert 51", "fert 2 51"], game.Calls);
+        Assert.Equal(new FarmOutcome.TendedAll(tendsAll, tendsAll ? 2 : 1, 1), FarmRun.TendAll(game, Main));
+        Assert.Equal(tendsAll
+            ? ["tendall", "plant 1 100x4 seed 11 fert 51", "plant 3 100x4 seed 11 fert 51", "fert 2 51"]
+            : ["tendall", "plant 1 100x4 seed 11 fert 51", "fert 2 51"], game.Calls);
     }
 
     static FarmWorld RobotWorld => World([], Plenty, [Robot(7, new RobotTier(4, 0, 0), new RobotTier(10, BeanSeed, 0))]);

@@ -265,6 +265,13 @@ public sealed class JobTests(Host host)
         Assert.Contains("catalog({\"kinds\":", ready);
         Assert.Contains("hud({\"ready\":true", ready);
 
+        // Reloaded with the window open and a text field holding the keyboard: the window opens
+        // again, and Escape closes it.
+        host.Post("toggle");
+        host.Post("focus|1");
+        Assert.Contains("open({\"ready\":true", host.During(() => host.Post("ready")));
+        Assert.Contains("close()", host.During(() => host.Press(KeyCode.Escape)));
+
         WebView.Reload();
         Assert.Contains("web> [window.__slfarmhub installed", host.During(() => host.Post("noscript")));
 
