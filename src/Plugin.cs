@@ -124,7 +124,7 @@ public sealed class Plugin : BasePlugin
 
     // The Harmony id is the plugin Guid, so every patch applied through this kit has that one
     // owner.
-    var by = new PatchKit(new Harmony(Guid), log.Write);
+    var kit = new PatchKit(new Harmony(Guid), log.Write);
     // The session gets setters rather than values, so a change made in the window is written back
     // into these config entries.
     var session = new FarmSession(
@@ -138,8 +138,8 @@ public sealed class Plugin : BasePlugin
     log.Write($"===== Farm Hub {Version} started");
 
     // These patches go in at load, before the ticker component exists.
-    GameKeys.Apply(by);
-    TendHooks.Apply(by);
+    GameKeys.Apply(kit);
+    TendHooks.Apply(kit);
 
     // All five values are sent together, so a change to any one of the listed entries re-applies
     // the whole set.

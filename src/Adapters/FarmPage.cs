@@ -5,7 +5,7 @@ using FarmHub.Core;
 namespace FarmHub.Adapters;
 
 /// <summary>
-/// The one on-demand web tab: the inventory window.
+/// The one on-demand web tab: the farm window.
 ///
 /// The toolkit's page owns installing the script and keeping it installed; this class only
 /// speaks to it. Close is the page's cancel.
@@ -43,7 +43,7 @@ sealed class FarmPage(Action<string> log)
     /// <summary>The HUD's stable part. False when the surface is gone.</summary>
     public bool Hud(string hudJson) => _page.Call($"hud({hudJson})");
 
-    /// <summary>The door badge's number.</summary>
+    /// <summary>The HUD button badge's number.</summary>
     public bool Badge(int count)
         => _page.Call($"badge({count})");
 }

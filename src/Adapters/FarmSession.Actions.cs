@@ -78,7 +78,7 @@ internal sealed partial class FarmSession
         return preset is not null && Picks.Seed(pot, kind, preset, world, new Dictionary<int, int>()) is not null;
     }
 
-    /// <summary>Change the buttons badge; only on change, like the HUD.</summary>
+    /// <summary>Change the button's badge; only on change, like the HUD.</summary>
     private void SendBadge(int count)
     {
         if (count == _sentBadge) return;
@@ -204,16 +204,16 @@ internal sealed partial class FarmSession
         if (!FarmRun.HasAutoWork(world, book, now, _retryAt, _isKeepingRobotsStocked, _filled)) return;
 
         // The automation plants from this read instead of reading again.
-        _readDone.Last = _lastRead;
+        _heldRead.Last = _lastRead;
         FarmOutcome outcome;
         try
         {
-            outcome = FarmRun.Auto(_readDone, book, now, _retryAt, _isKeepingRobotsStocked, _filled);
+            outcome = FarmRun.Auto(_heldRead, book, now, _retryAt, _isKeepingRobotsStocked, _filled);
         }
         finally
         {
             // Cleared even if the automation throws, so later presses read fresh.
-            _readDone.Last = null;
+            _heldRead.Last = null;
         }
 
         if (!FarmMessages.IsWorthShowing(outcome)) return;

@@ -48,10 +48,10 @@ internal sealed partial class FarmSession
     /// Wraps GameFarm so the automation can plant from the read it already holds instead of reading
     /// the game again.
     /// </summary>
-    private sealed class ReadDone : IFarmGame
+    private sealed class HeldRead : IFarmGame
     {
         private readonly GameFarm _game;
-        public ReadDone(GameFarm game) => _game = game;
+        public HeldRead(GameFarm game) => _game = game;
 
         // Set while the automation runs: the read already taken is reused,
         // and Plant then re-checks that the pot is still plantable.
@@ -79,7 +79,7 @@ internal sealed partial class FarmSession
     }
 
     private readonly GameFarm _game;
-    private readonly ReadDone _readDone;
+    private readonly HeldRead _heldRead;
     private readonly FarmPage _page;
     private readonly PresetStore _presets;
     private readonly PageMailbox _messages = PageInbox.Listen("slmod|farmhub|");
@@ -93,9 +93,9 @@ internal sealed partial class FarmSession
     /// </summary>
     private readonly Dictionary<long, int> _sowTries = new();
     /// <summary>
-    /// Per save and pot, so counts from another save are never mixed in.
+    /// Per robot and tier, for one save only: another save clears it.
     /// </summary>
-    private readonly Dictionary<(long SaveKey, int PotId), int> _filled = new();
+    private readonly Dictionary<(long Robot, int Tier), int> _filled = new();
     /// <summary>
     /// Scratch copy of _sowTries keys, so entries can be removed while iterating.
     /// </summary>
@@ -133,7 +133,7 @@ internal sealed partial class FarmSession
         Action<int> saveRotWarn, Action<bool> saveRobots, Action<bool> saveFromPresets, Action<string> log)
     {
         _game = game;
-        _readDone = new ReadDone(game);
+        _heldRead = new HeldRead(game);
         _page = page;
         _presets = new PresetStore(file, () => Texts.FirstPresetName.Pick(IsChinese), log);
         _saveRotWarn = saveRotWarn;

@@ -25,10 +25,10 @@ internal static class TendHooks
 
     public static bool HasSows => Sows.Count > 0;
 
-    public static void Apply(PatchKit by)
+    public static void Apply(PatchKit kit)
     {
-        by.Patch(typeof(PlantChoreBatchManager), nameof(PlantChoreBatchManager.OpenReplantPanel), typeof(TendHooks), prefix: nameof(BeforeReplant));
-        by.Patch(typeof(PlantChoreBatchManager), nameof(PlantChoreBatchManager.OnBatchRequest), typeof(TendHooks), postfix: nameof(AfterBatch));
+        kit.Patch(typeof(PlantChoreBatchManager), nameof(PlantChoreBatchManager.OpenReplantPanel), typeof(TendHooks), prefix: nameof(BeforeReplant));
+        kit.Patch(typeof(PlantChoreBatchManager), nameof(PlantChoreBatchManager.OnBatchRequest), typeof(TendHooks), postfix: nameof(AfterBatch));
     }
 
     public static IReadOnlyList<long> TakeSows()

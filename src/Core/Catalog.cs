@@ -7,8 +7,8 @@ public sealed record SeedItem(int ItemId, string Name, string Icon, int PlantId)
 public sealed record Fertilizer(int ItemId, string Name, string Icon, float Speed);
 
 public sealed record FarmCatalog(
-    IReadOnlyDictionary<int, FarmHub.Core.PotKind> Kinds,
-    IReadOnlyDictionary<int, FarmHub.Core.Crop> Crops,
+    IReadOnlyDictionary<int, PotKind> Kinds,
+    IReadOnlyDictionary<int, Crop> Crops,
     IReadOnlyDictionary<int, SeedItem> Seeds,
     IReadOnlyDictionary<int, Fertilizer> Fertilizers)
 {

@@ -7,7 +7,7 @@ namespace FarmHub.Core;
 /// </summary>
 /// <remarks>
 /// <para><see cref="Plant"/> holds the seed picked for each pot; <see cref="Fertilize"/>
-/// holds how much fertilizer each pot would get.</para>
+/// holds the fertilizer each pot would get, 0 for none.</para>
 /// </remarks>
 public sealed record FarmPlan(
     IReadOnlyDictionary<long, PlantChoice> Plant,

@@ -167,20 +167,20 @@ public static class FarmPrint
             fold.Add(HudView.RotShown(pot));
             fold.Add(FarmView.IsRottingSoon(pot, rotWarnHours));
             // -1 marks a pot with no ShowIds entry.
-            fold.Add(world.ShowIds.TryGetValue(pot.Id, out var canShow) ? canShow : -1);
+            fold.Add(world.ShowIds.TryGetValue(pot.Id, out var showId) ? showId : -1);
         }
 
         return fold.Value;
     }
 
     /// <summary>
-    /// Key for the window. <paramref name="filled"/> is the count of industrial pots
-    /// each tier would fill from this floor's presets.
+    /// Key for the window. <paramref name="filled"/> is the seed noted for each
+    /// robot tier.
     /// </summary>
     public static ulong Window(
         FarmWorld world,
         ViewSettings settings,
-        IReadOnlyDictionary<(long RobotId, int TierIndex), int>? filled = null)
+        IReadOnlyDictionary<(long Robot, int Tier), int>? filled = null)
     {
         var fold = new Print();
         fold.Add(world.PlayerFloor);
@@ -230,7 +230,7 @@ public static class FarmPrint
                 fold.Add(tier.FertId);
                 // long.MinValue stands for no filled map or no entry for this tier, so it differs
                 // from a count of zero.
-                fold.Add(filled is not null && filled.TryGetValue((robot.Id, t), out var count) ? count : long.MinValue);
+                fold.Add(filled is not null && filled.TryGetValue((robot.Id, t), out var noted) ? noted : long.MinValue);
             }
         }
 

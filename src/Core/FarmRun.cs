@@ -19,7 +19,7 @@ public static class FarmRun
     /// <summary>Seconds a body that refused a seed waits before the next attempt.</summary>
     /// <remarks>
     /// Long enough never to be retried while the auto loop is running, since a pass is every
-    /// two seconds. Manual runs ignore this entirely, so you can still plant the same pot twice
+    /// five seconds. Manual runs ignore this entirely, so you can still plant the same pot twice
     /// in a minute.
     /// </remarks>
     private const float RetrySeconds = 60f;
@@ -63,7 +63,7 @@ public static class FarmRun
             // is picked against what the earlier ones already took.
             var pending = new Dictionary<int, int>();
             var fertilized = 0;
-            var dripper = 0;
+            var noFert = 0;
             var failed = 0;
 
             foreach (var pot in FloorFirst(world))
@@ -85,15 +85,15 @@ public static class FarmRun
 
                 // No preset means nothing to put in — that pot is left alone.
                 var preset = book.PresetFor(world.SaveKey, pot);
-                var count = preset is null ? 0 : Picks.Fertilizer(pot.PlantId, kind.Capacity, preset, world, pending);
+                var fertId = preset is null ? 0 : Picks.Fertilizer(pot.PlantId, kind.Capacity, preset, world, pending);
 
-                if (count == 0)
+                if (fertId == 0)
                 {
-                    dripper++;
+                    noFert++;
                     continue;
                 }
 
-                if (game.Fertilize(pot.Id, count))
+                if (game.Fertilize(pot.Id, fertId))
                 {
                     fertilized++;
                 }
@@ -103,12 +103,12 @@ public static class FarmRun
                 }
             }
 
-            if (fertilized + dripper + failed == 0)
+            if (fertilized + noFert + failed == 0)
             {
                 return new FarmOutcome.NothingToFertilize();
             }
 
-            return new FarmOutcome.Fertilizing(fertilized, dripper, failed);
+            return new FarmOutcome.Fertilizing(fertilized, noFert, failed);
         });
     }
 
@@ -125,21 +125,21 @@ public static class FarmRun
                 return new FarmOutcome.Gone();
             }
 
-            var kind = world.Catalog.KindName(pot.KindId);
+            var kindName = world.Catalog.KindName(pot.KindId);
 
             // Asked from the same flags the gauge draws, so a body is only asked for what it has
             // shown.
             var action = NeededChore(pot);
             if (action is null)
             {
-                return new FarmOutcome.NothingToTend(kind);
+                return new FarmOutcome.NothingToTend(kindName);
             }
             if (!game.Tend(pot.Id, action.Value))
             {
-                return new FarmOutcome.Refused(kind);
+                return new FarmOutcome.Refused(kindName);
             }
 
-            return new FarmOutcome.Tending(kind, action.Value);
+            return new FarmOutcome.Tending(kindName, action.Value);
         });
     }
 
@@ -259,10 +259,10 @@ public static class FarmRun
             // Only once the game has the tier — a seed it would not take is left, and without
             // counting it.
             var filling = fills.Where(fill => SetFilledTier(game, fill, filled)).ToList();
-            var filledCount = filling.Count(fill => fill.SeedId == 0);
-            var switched = (filling.Count - filledCount) + switches.Count(change => game.SetRobotTier(change.RobotId, change.Tier, change.SeedId, change.FertId));
+            var emptiedCount = filling.Count(fill => fill.SeedId == 0);
+            var switched = (filling.Count - emptiedCount) + switches.Count(change => game.SetRobotTier(change.RobotId, change.Tier, change.SeedId, change.FertId));
 
-            return new FarmOutcome.AutoDone(planted is FarmOutcome.Planted planting ? planting.Count : 0, switched, filledCount);
+            return new FarmOutcome.AutoDone(planted is FarmOutcome.Planted planting ? planting.Count : 0, switched, emptiedCount);
         });
     }
 

@@ -28,7 +28,7 @@ public static class FarmView
     /// decided for it — and writes the document from both.
     /// </summary>
     public static string Ready(FarmWorld world, PresetBook book, ViewSettings settings,
-        IReadOnlyDictionary<(long PotId, int RobotId), int>? filled = null)
+        IReadOnlyDictionary<(long Robot, int Tier), int>? filled = null)
         => Ready(world, book, settings, Plan(world, book), filled ?? new Dictionary<(long, int), int>());
 
     /// <summary>
@@ -36,7 +36,7 @@ public static class FarmView
     /// map is used only by the robot tiers' follow check.
     /// </summary>
     public static string Ready(FarmWorld world, PresetBook book, ViewSettings settings, FarmPlan plan,
-        IReadOnlyDictionary<(long PotId, int RobotId), int> filled) => Write(json =>
+        IReadOnlyDictionary<(long Robot, int Tier), int> filled) => Write(json =>
     {
         // Pots whose kind the catalog lacks are dropped here, so they appear in no count, pot
         // entry or room. Ordering by floor, area and id keeps the array in the same order between
@@ -295,7 +295,7 @@ public static class FarmView
     }
 
     private static void WriteRobot(Utf8JsonWriter json, FarmWorld world, PresetBook book, Robot robot,
-        IReadOnlyDictionary<(long PotId, int RobotId), int> filled)
+        IReadOnlyDictionary<(long Robot, int Tier), int> filled)
     {
         // Robots follow only the floor's preset; room and pot rules never reach them.
         var preset = book.PresetForFloor(robot.Floor);

@@ -123,9 +123,9 @@ public static class Picks
                 var seed = PotSizeSeed(world, preset, robot.Tiers[n].Capacity);
                 if (seed == robot.Tiers[n].SeedId || !IsFollowing(robot, n, seed, filled)) continue;
 
-                var plants = world.Catalog.CropOf(seed);
+                var crop = world.Catalog.CropOf(seed);
                 // Only the raw stock is checked here; nothing is reserved.
-                var fert = plants == null ? 0 : FertilizerOrder(preset, plants.PlantId)
+                var fert = crop == null ? 0 : FertilizerOrder(preset, crop.PlantId)
                                                      .FirstOrDefault(id => world.Own(id) > 0);
                 switches.Add(new TierSwitch(robot.Id, n, seed, fert));
             }

@@ -2,5 +2,5 @@ using System.Collections.Generic;
 
 namespace FarmHub.Core;
 
-// An edited seed list: the preset, plus the item ids it uses.
+// An edited preset, plus the uses (all, floors, rooms) it is to cover.
 public sealed record PresetEdit(FarmPreset Preset, IReadOnlyList<string> Uses);

@@ -9,9 +9,9 @@ using System.Text.Json.Nodes;
 
 namespace FarmHub.Core;
 
-/// <summary>One button "step": a seed and how many of it to keep back (0 keeps nothing).
-/// In the JSON each preset's "seeds" object maps step index -> [{"item": <seed id>, "keep": n}, ...],
-/// so one seed can sit at several steps with its own keep per step.</summary>
+/// <summary>One seed step: a seed and how many of it to keep back (0 keeps nothing).
+/// In the JSON each preset's "seeds" object maps pot capacity -> [{"item": <seed id>, "keep": n}, ...],
+/// so one seed can sit at several capacities with its own keep for each.</summary>
 public sealed record SeedStep(int ItemId, int KeepAtLeast);
 
 /// <summary>One override row of the per-crop fertilizer editor: the plant, its fertilizer order and
@@ -35,26 +35,26 @@ public static class PresetJson
         if (Parse(text) is not JsonObject root || root["presets"] is not JsonArray presets)
             return null;
         var uses = new Dictionary<string, string>();
-        var individual = new Dictionary<string, IReadOnlyDictionary<long, string>>();
+        var overrides = new Dictionary<string, IReadOnlyDictionary<long, string>>();
         if (root["uses"] is JsonObject useObject)
-            foreach (var (nameText, id) in useObject)
-                if (PresetBook.IsUse(nameText) && Text(id) is { Length: > 0 } name)
-                    uses[nameText] = name;
+            foreach (var (use, node) in useObject)
+                if (PresetBook.IsUse(use) && Text(node) is { Length: > 0 } presetId)
+                    uses[use] = presetId;
         if (root["saves"] is JsonObject savesObject)
             foreach (var (key, node) in savesObject)
                 if (node is JsonObject pots)
-                    individual[key] = ReadOverrides(pots);
+                    overrides[key] = ReadOverrides(pots);
         return new PresetBook(
             presets.OfType<JsonObject>().Select(ReadPreset).Where(preset => preset.Id.Length > 0).ToList(),
-            uses, individual);
+            uses, overrides);
     }
 
     /// <summary>A book's file text: the presets in list order, then "uses" by name and "saves" by
     /// key (each save's overrides by ascending pot id, empty saves left out).</summary>
     public static string WriteBook(PresetBook book)
     {
-        using var flat = new MemoryStream();
-        using (var json = new Utf8JsonWriter(flat, new JsonWriterOptions { Indented = true }))
+        using var stream = new MemoryStream();
+        using (var json = new Utf8JsonWriter(stream, new JsonWriterOptions { Indented = true }))
         {
             json.WriteStartObject();
             json.WriteNumber("version", 1);
@@ -73,14 +73,14 @@ public static class PresetJson
             foreach (var (key, pots) in book.Overrides.Where(save => save.Value.Count > 0).OrderBy(save => save.Key, StringComparer.Ordinal))
             {
                 json.WriteStartObject(key);
-                foreach (var (plantId, writeText) in pots.OrderBy(pair => pair.Key))
-                    json.WriteString(plantId.ToString(CultureInfo.InvariantCulture), writeText);
+                foreach (var (potId, presetId) in pots.OrderBy(pair => pair.Key))
+                    json.WriteString(potId.ToString(CultureInfo.InvariantCulture), presetId);
                 json.WriteEndObject();
             }
             json.WriteEndObject();
             json.WriteEndObject();
         }
-        return Encoding.UTF8.GetString(flat.ToArray()); // finishes on dispose, before the read-out
+        return Encoding.UTF8.GetString(stream.ToArray()); // finishes on dispose, before the read-out
     }
     /// <summary>
     /// Reads one preset object together with its own "uses" list. It returns null only when the
@@ -118,11 +118,11 @@ public static class PresetJson
         json.WriteString("id", preset.Id);
         json.WriteString("name", preset.Name);
         json.WriteStartObject("seeds");
-        // Empty steps are left out. Indexes are written in invariant digits so ReadPreset's strict
+        // Empty steps are left out. Capacities are written in invariant digits so ReadPreset's strict
         // parse accepts them.
-        foreach (var (stepIndex, steps) in preset.Seeds.Where(pair => pair.Value.Count > 0).OrderBy(pair => pair.Key))
+        foreach (var (capacity, steps) in preset.Seeds.Where(pair => pair.Value.Count > 0).OrderBy(pair => pair.Key))
         {
-            json.WriteStartArray(stepIndex.ToString(CultureInfo.InvariantCulture));
+            json.WriteStartArray(capacity.ToString(CultureInfo.InvariantCulture));
             foreach (var step in steps)
             {
                 json.WriteStartObject();
@@ -157,10 +157,10 @@ public static class PresetJson
         var seeds = new Dictionary<int, IReadOnlyList<SeedStep>>();
         var perCrop = new List<CropFertilizer>();
         if (node["seeds"] is JsonObject seedSteps)
-            foreach (var (stepText, nodes) in seedSteps)
-                if (int.TryParse(stepText, NumberStyles.None, CultureInfo.InvariantCulture, out var stepIndex)
-                    && stepIndex > 0 && nodes is JsonArray steps)
-                    seeds[stepIndex] = ReadSteps(steps);
+            foreach (var (capacityText, nodes) in seedSteps)
+                if (int.TryParse(capacityText, NumberStyles.None, CultureInfo.InvariantCulture, out var capacity)
+                    && capacity > 0 && nodes is JsonArray steps)
+                    seeds[capacity] = ReadSteps(steps);
         if (node["perCrop"] is JsonArray rows)
             foreach (var rowNode in rows.OfType<JsonObject>())
             {
@@ -200,8 +200,8 @@ public static class PresetJson
         var overrides = new Dictionary<long, string>();
         foreach (var (potId, node) in pots)
             if (long.TryParse(potId, NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out var id)
-                && Text(node) is { Length: > 0 } whenOut)
-                overrides[id] = whenOut;
+                && Text(node) is { Length: > 0 } presetId)
+                overrides[id] = presetId;
         return overrides;
     }
 

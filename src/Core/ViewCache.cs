@@ -9,7 +9,7 @@ namespace FarmHub.Core;
 /// world built after a restart or a load is never tested against a print made for somebody
 /// else's pots.
 ///
-/// It keeps one slot per surface, the HUD and the inventory window. <see cref="Builds"/> counts
+/// It keeps one slot per surface, the HUD and the farm window. <see cref="Builds"/> counts
 /// how often either was rebuilt.
 /// </summary>
 public sealed class ViewCache
@@ -43,10 +43,10 @@ public sealed class ViewCache
     }
 
     /// <summary>
-    /// The HUD's two stable words — the prompt's action, and the count the door badge shows —
+    /// The HUD's text and the count its button badge shows,
     /// recomputed only when what they were derived from has moved.
     /// </summary>
-    public (string Ready, int Badge) Hud(FarmWorld world, PresetBook book, int rotWarnHours, bool fromPresets)
+    public (string Hud, int Badge) Hud(FarmWorld world, PresetBook book, int rotWarnHours, bool fromPresets)
     {
         KeepFor(world);
         ulong print = FarmPrint.Hud(world, rotWarnHours, fromPresets);
@@ -68,7 +68,7 @@ public sealed class ViewCache
         return (_hud, _badge);
     }
 
-    /// <summary>The inventory window's text, recomputed only when what it was derived from has moved.</summary>
+    /// <summary>The farm window's text, recomputed only when what it was derived from has moved.</summary>
     public string Window(FarmWorld world, PresetBook book, ViewSettings settings, IReadOnlyDictionary<(long, int), int>? filled = null)
     {
         KeepFor(world);

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace FarmHub.Core;
 
 /// <summary>
-/// Builds the inventory window against a world nobody is playing in, so the first open the
+/// Builds the farm window against a world nobody is playing in, so the first open the
 /// player sees is not the first build.
 ///
 /// Nothing is written: a Home that refuses every call makes sure no command can go out.
@@ -23,28 +23,26 @@ public static class Warmup
             Seeds: new Dictionary<int, SeedItem> { [WheatSeed] = new(WheatSeed, "Wheat Seed", null, Wheat) },
             Fertilizers: new Dictionary<int, Fertilizer> { [Compost] = new(Compost, "Compost", null, 0.2f) });
 
-        HashSet<int> catalogue = [];  // The game's item ids are all gone outside the game.
+        HashSet<int> unsuitable = [];  // No crop is unsuitable in this sample world.
 
         // One pot per state, empty, growing with a problem, and ripe with fertilizer, so each kind
         // of row is built at least once.
         List<Pot> pots =
         [
-            new Pot(1, Small, 1, Room, PotState.Empty, 0, Problems.None, 0, null, null, 0, false, 0, true, catalogue),
-            new Pot(2, Small, 1, Room, PotState.Growing, Wheat, Problems.Dry, 0.5f, HoursToRipe: 10, null, 0, false, 0, true, catalogue),
-            new Pot(3, Small, 2, Room, PotState.Ripe, Wheat, Problems.None, 1, null, HoursToRot: 3, Compost, false, 0, true, catalogue),
+            new Pot(1, Small, 1, Room, PotState.Empty, 0, Problems.None, 0, null, null, 0, false, 0, true, unsuitable),
+            new Pot(2, Small, 1, Room, PotState.Growing, Wheat, Problems.Dry, 0.5f, HoursToRipe: 10, null, 0, false, 0, true, unsuitable),
+            new Pot(3, Small, 2, Room, PotState.Ripe, Wheat, Problems.None, 1, null, HoursToRot: 3, Compost, false, 0, true, unsuitable),
         ];
 
         // A single robot with one tier on the wheat seed, so the robot section is not built empty.
         List<Robot> fleet = [new Robot(9, "Robot", 1, [new RobotTier(2, WheatSeed, 0)], 50, 100, true)];
 
-        FarmWorld world = new(
+        return new FarmWorld(
             catalog, pots, fleet,
             Owned: new Dictionary<int, int> { [WheatSeed] = 5, [Compost] = 5 },
             AreaNames: new Dictionary<int, string> { [Room] = "Greenhouse" },
             PlayerFloor: 1,
             SaveKey: "warm-up") { Stamina = 50, ChoreCost = 2, ShowIds = new Dictionary<long, long> { [2] = 20, [3] = 30 } };
-
-        return world;
     }
 
     /// <summary>Builds every text the window and the HUD show once, and runs one press against Home.</summary>

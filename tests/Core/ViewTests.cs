@@ -73,7 +73,7 @@ public class ViewTests
         var cache = new ViewCache();
 
         var (hud, badge) = cache.Hud(Calm, FloorOne, 12, false);
-        Assert.Same(hud, cache.Hud(Calm, FloorOne, 12, false).Ready);
+        Assert.Same(hud, cache.Hud(Calm, FloorOne, 12, false).Hud);
         Assert.Same(cache.Window(Calm, FloorOne, Settings), cache.Window(Calm, FloorOne, Settings));
         Assert.Equal((2, 4), (cache.Builds, badge));
 
