@@ -364,18 +364,10 @@ internal sealed partial class FarmSession
         }
     }
 
-    /// <summary>Run one press, log its outcome and say it.</summary>
+    /// <summary>Run one press, log its outcome and say it; a throw is HandleSafely's.</summary>
     private void Press(string name, Func<FarmOutcome> press)
     {
-        FarmOutcome outcome;
-        try { outcome = press(); }
-        catch (Exception ex)
-        {
-            _log($"{name} failed: {ex}");
-            Say(Texts.Failed.Pick(IsChinese));
-            return;
-        }
-
+        var outcome = press();
         _log($"{name}: {outcome}");
         Say(FarmMessages.Describe(outcome, IsChinese));
     }
